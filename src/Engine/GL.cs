@@ -65,13 +65,13 @@ namespace Crimson.Aim.Engine
         [DllImport(L, EntryPoint = "glMaterialf")] public static extern void Materialf(uint face, uint p, float v);
         [DllImport(L, EntryPoint = "glColorMaterial")] public static extern void ColorMaterial(uint face, uint mode);
         [DllImport(L, EntryPoint = "glShadeModel")] public static extern void ShadeModel(uint m);
-        [DllImport(L, EntryPoint = "glFogi")] public static extern void Fogi(uint p, int v);
+        [DllImport(L, EntryPoint = "glFogi")] public static extern void Fogi(uint p, uint v);
         [DllImport(L, EntryPoint = "glFogf")] public static extern void Fogf(uint p, float v);
         [DllImport(L, EntryPoint = "glFogfv")] public static extern void Fogfv(uint p, float[] v);
         [DllImport(L, EntryPoint = "glHint")] public static extern void Hint(uint t, uint m);
         [DllImport(L, EntryPoint = "glGenTextures")] public static extern void GenTextures(int n, uint[] t);
         [DllImport(L, EntryPoint = "glBindTexture")] public static extern void BindTexture(uint target, uint t);
-        [DllImport(L, EntryPoint = "glTexParameteri")] public static extern void TexParameteri(uint target, uint p, int v);
+        [DllImport(L, EntryPoint = "glTexParameteri")] public static extern void TexParameteri(uint target, uint p, uint v);
         [DllImport(L, EntryPoint = "glGenLists")] public static extern uint GenLists(int n);
         [DllImport(L, EntryPoint = "glNewList")] public static extern void NewList(uint l, uint mode);
         [DllImport(L, EntryPoint = "glEndList")] public static extern void EndList();

@@ -41,10 +41,10 @@ namespace Crimson.Aim.UI
 			rankName.Foreground = Ui.B(rank.Color);
 			rankName.Margin = new Thickness(0, 4, 0, 6);
 			rankText.Children.Add(rankName);
-			// Points still needed are rank.Next minus overall, concatenated without a format
+			// Points still needed are rank.NextAt minus overall, concatenated without a format
 			// string. This branch runs only when there is a rating and the rank is not the top
 			// one.
-			string next = overall < 0 ? "Play any scenario to get your first rating." : (rank.Name == "Crimson" ? "The highest rank. Keep it by training every week." : "Next rank at " + rank.Next + ". You need " + (rank.Next - overall) + " more points.");
+			string next = overall < 0 ? "Play any scenario to get your first rating." : (rank.Name == "Crimson" ? "The highest rank. Keep it by training every week." : "Next rank at " + rank.NextAt + ". You need " + (rank.NextAt - overall) + " more points.");
 			rankText.Children.Add(Ui.T(next, 13, "#8A93AD"));
 			TextBlock how = Ui.T("Your rating is the average of your best skills from the last 30 days.", 11.5, "#565F7A");
 			how.Margin = new Thickness(0, 10, 0, 0);
