@@ -1,0 +1,72 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Collections.Generic;
+using System.Threading;
+using Crimson.Aim.Core;
+using Crimson.Aim.Engine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Crimson.Aim.Tests
+{
+    public class EngineTests
+    {
+        public EngineTests() => Crimson.Kit.Host.DataDir = Path.Combine(Path.GetTempPath(), "crimson-tests-" + Guid.NewGuid());
+
+        static void X(string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false }))
+                p.WaitForExit();
+        }
+
+        [Fact]
+        public void PlayedPlaylist()
+        {
+            List<SessionResult> results = null;
+            string error = null;
+            var ended = new ManualResetEventSlim();
+            Game.Start(new GameRequest
+            {
+                Scenarios = new[] { "spidershot", "spidershot" },
+                Settings = new AimSettings { Duration = 2 },
+                Done = r => { results = r; ended.Set(); },
+                Failed = m => { error = m; ended.Set(); },
+            });
+            X("search --sync --name \"Crimson Aim Trainer\" windowfocus --sync");
+            // Round 1: the first target stands dead ahead.
+            Thread.Sleep(3500);
+            X("click 1");
+            Thread.Sleep(2500);
+            X("key space");
+            // Round 2: turned away from it during the countdown.
+            Thread.Sleep(500);
+            X("mousemove_relative 300 0");
+            Thread.Sleep(3000);
+            X("click 1");
+            Thread.Sleep(2500);
+            X("key Escape");
+            Assert.True(ended.Wait(20000), "the session did not end");
+            Assert.Null(error);
+            Assert.Equal(2, results.Count);
+            Assert.Equal((1, 1), (results[0].Shots, results[0].Hits));
+            Assert.Equal((1, 0), (results[1].Shots, results[1].Hits));
+        }
+        [Fact]
+        public void Snapshot()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "crimson-snap-" + Guid.NewGuid() + ".png");
+            Assert.Equal(0, Crimson.Aim.UI.Program.Main(new[] { "--snapshot", file, "strafe" }));
+            using (var bmp = new Bitmap(file))
+            {
+                var seen = new HashSet<int>();
+                for (int y = 0; y < bmp.Height; y += 7)
+                    for (int x = 0; x < bmp.Width; x += 7)
+                        seen.Add(bmp.GetPixel(x, y).ToArgb());
+                Assert.True(seen.Count > 50, seen.Count + " colours");
+            }
+        }
+    }
+}
