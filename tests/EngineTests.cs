@@ -55,6 +55,29 @@ namespace Crimson.Aim.Tests
             Assert.Equal((1, 0), (results[1].Shots, results[1].Hits));
         }
         [Fact]
+        public void SoundClipsAreWholeWavsThatSaturateRatherThanWrap()
+        {
+            var hit = new Sound(60).Hit;
+            // 0.035 s at 44100 Hz: 1543 samples after the 44-byte header.
+            Assert.Equal(44 + 1543 * 2, hit.Length);
+            Assert.Equal(hit.Length - 8, BitConverter.ToInt32(hit, 4));
+            Assert.Equal(1543 * 2, BitConverter.ToInt32(hit, 40));
+            // Far too loud: the tone flattens at full scale instead of wrapping round.
+            var loud = new Sound(100000).Tick;
+            int full = 0;
+            for (int i = 44; i < loud.Length; i += 2) if (Math.Abs((int)BitConverter.ToInt16(loud, i)) == 32767) full++;
+            Assert.True(full > (loud.Length - 44) / 2 * 0.8, full + " samples at full scale");
+        }
+
+        [Fact]
+        public void HexReadsColoursWithTheAlphaGiven()
+        {
+            Assert.Equal(new[] { 1f, 128 / 255f, 0f, 1f }, Renderer.Hex("#FF8000"));
+            Assert.Equal(new[] { 1f, 128 / 255f, 0f, 0.5f }, Renderer.Hex("#20FF8000", 0.5f));
+            Assert.Equal(new[] { 1f, 1f, 1f, 1f }, Renderer.Hex(null));
+        }
+
+        [Fact]
         public void Snapshot()
         {
             string file = Path.Combine(Path.GetTempPath(), "crimson-snap-" + Guid.NewGuid() + ".png");
