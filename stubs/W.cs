@@ -15,7 +15,7 @@ namespace Crimson.Aim.Engine
     internal static partial class W
     {
         const string Wgl = "crimsonwgl";
-        const uint WM_INPUT = 0x00FF;
+        const uint WM_INPUT = 0x00FF, WM_ACTIVATEAPP = 0x001C;
         const ushort LeftDown = 0x0001, LeftUp = 0x0002;
 
         [DllImport(Wgl)] public static extern IntPtr GetDC(IntPtr hwnd);
@@ -66,6 +66,7 @@ namespace Crimson.Aim.Engine
                 if (target != null)
                 {
                     target.MouseMove -= Moved; target.MouseDown -= Pressed; target.MouseUp -= Released;
+                    target.GotFocus -= Focused; target.LostFocus -= Unfocused;
                     target = null;
                 }
                 if ((devices[i].Flags & RIDEV_REMOVE) != 0) continue;
@@ -73,6 +74,7 @@ namespace Crimson.Aim.Engine
                 if (target == null) return false;
                 last = Cursor.Position;
                 target.MouseMove += Moved; target.MouseDown += Pressed; target.MouseUp += Released;
+                target.GotFocus += Focused; target.LostFocus += Unfocused;
             }
             return true;
         }
@@ -95,6 +97,11 @@ namespace Crimson.Aim.Engine
             inputs[++nextInput] = (buttons, dx, dy);
             posted.Enqueue(new MSG { hwnd = target.Handle, message = WM_INPUT, lParam = (IntPtr)nextInput });
         }
+
+        // Without a window manager Mono sends no activation messages; the window's focus tells
+        // whether the player is in the game, as WM_ACTIVATEAPP does on Windows.
+        static void Focused(object sender, EventArgs e) => posted.Enqueue(new MSG { hwnd = target.Handle, message = WM_ACTIVATEAPP, wParam = (IntPtr)1 });
+        static void Unfocused(object sender, EventArgs e) => posted.Enqueue(new MSG { hwnd = target.Handle, message = WM_ACTIVATEAPP });
 
         /// <summary>Fills the RAWINPUT layout: the header, then RAWMOUSE (flags, button flags, last X and Y).</summary>
         public static uint GetRawInputData(IntPtr hRawInput, uint command, IntPtr data, ref uint size, uint headerSize)

@@ -31,22 +31,23 @@ namespace Crimson.Aim.Tests
             Game.Start(new GameRequest
             {
                 Scenarios = new[] { "spidershot", "spidershot" },
-                Settings = new AimSettings { Duration = 2 },
+                Settings = new AimSettings { Duration = 4 },
+                Screen = new Rectangle(0, 0, 800, 450),
                 Done = r => { results = r; ended.Set(); },
                 Failed = m => { error = m; ended.Set(); },
             });
             X("search --sync --name \"Crimson Aim Trainer\" windowfocus --sync");
-            // Round 1: the first target stands dead ahead.
-            Thread.Sleep(3500);
+            // Round 1, after the 3 s countdown: the first target stands dead ahead.
+            Thread.Sleep(4500);
             X("click 1");
-            Thread.Sleep(2500);
+            Thread.Sleep(3500);
             X("key space");
             // Round 2: turned away from it during the countdown.
             Thread.Sleep(500);
             X("mousemove_relative 300 0");
-            Thread.Sleep(3000);
+            Thread.Sleep(4000);
             X("click 1");
-            Thread.Sleep(2500);
+            Thread.Sleep(3500);
             X("key Escape");
             Assert.True(ended.Wait(20000), "the session did not end");
             Assert.Null(error);
