@@ -68,6 +68,8 @@ namespace Crimson.Aim.Engine
                     target.MouseMove -= Moved; target.MouseDown -= Pressed; target.MouseUp -= Released;
                     target.GotFocus -= Focused; target.LostFocus -= Unfocused;
                     target = null;
+                    posted.Clear();
+                    inputs.Clear();
                 }
                 if ((devices[i].Flags & RIDEV_REMOVE) != 0) continue;
                 target = Control.FromHandle(devices[i].Target);
