@@ -97,13 +97,16 @@ namespace Crimson.Aim.Engine
         static void Post(ushort buttons, int dx, int dy)
         {
             inputs[++nextInput] = (buttons, dx, dy);
-            posted.Enqueue(new MSG { hwnd = target.Handle, message = WM_INPUT, lParam = (IntPtr)nextInput });
+            Post(WM_INPUT, IntPtr.Zero, (IntPtr)nextInput);
         }
 
         // Without a window manager Mono sends no activation messages; the window's focus tells
         // whether the player is in the game, as WM_ACTIVATEAPP does on Windows.
-        static void Focused(object sender, EventArgs e) => posted.Enqueue(new MSG { hwnd = target.Handle, message = WM_ACTIVATEAPP, wParam = (IntPtr)1 });
-        static void Unfocused(object sender, EventArgs e) => posted.Enqueue(new MSG { hwnd = target.Handle, message = WM_ACTIVATEAPP });
+        static void Focused(object sender, EventArgs e) => Post(WM_ACTIVATEAPP, (IntPtr)1, IntPtr.Zero);
+        static void Unfocused(object sender, EventArgs e) => Post(WM_ACTIVATEAPP, IntPtr.Zero, IntPtr.Zero);
+
+        static void Post(uint message, IntPtr wParam, IntPtr lParam) =>
+            posted.Enqueue(new MSG { hwnd = target.Handle, message = message, wParam = wParam, lParam = lParam });
 
         /// <summary>Fills the RAWINPUT layout: the header, then RAWMOUSE (flags, button flags, last X and Y).</summary>
         public static uint GetRawInputData(IntPtr hRawInput, uint command, IntPtr data, ref uint size, uint headerSize)
