@@ -152,7 +152,7 @@ namespace Crimson.Aim.Engine
             for (int i = 32; i <= 126; i++)
                 s.Append((char)i);
             // A few extra symbols appended after ASCII; their positions follow on from index 95.
-            s.Append("·…×°");
+            s.Append("·…×°—");
             return s.ToString();
         }
 
