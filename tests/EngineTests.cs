@@ -22,32 +22,67 @@ namespace Crimson.Aim.Tests
                 p.WaitForExit();
         }
 
+        // What the game window shows, read back from the X screen: a green dot crosshair at the
+        // centre in the countdown and in play, none on the round-end screens, and the countdown's
+        // number in the target colour above the centre.
+        enum Shown { NoCrosshair, Countdown, Play }
+
+        static Shown Seen()
+        {
+            using (var bmp = new Bitmap(800, 450))
+            {
+                using (var g = Graphics.FromImage(bmp)) g.CopyFromScreen(0, 0, 0, 0, bmp.Size);
+                Color c = bmp.GetPixel(400, 225);
+                if (c.G < 200 || c.R > 80 || c.B > 80) return Shown.NoCrosshair;
+                int red = 0;
+                for (int y = 100; y < 170; y++)
+                    for (int x = 360; x < 440; x++)
+                    {
+                        Color p = bmp.GetPixel(x, y);
+                        if (p.R > 200 && p.G < 90 && p.B < 130) red++;
+                    }
+                return red > 100 ? Shown.Countdown : Shown.Play;
+            }
+        }
+
+        static void WaitFor(Func<Shown, bool> shown, string what)
+        {
+            var sw = Stopwatch.StartNew();
+            while (!shown(Seen()))
+            {
+                Assert.True(sw.Elapsed.TotalSeconds < 120, "the game never showed " + what);
+                Thread.Sleep(100);
+            }
+        }
+
         [Fact]
         public void PlayedPlaylist()
         {
             List<SessionResult> results = null;
             string error = null;
             var ended = new ManualResetEventSlim();
+            var settings = new AimSettings { Duration = 4 };
+            settings.Crosshair = new Crosshair { Style = "dot", Color = "#00FF00", Thickness = 6, Outline = false };
             Game.Start(new GameRequest
             {
                 Scenarios = new[] { "spidershot", "spidershot" },
-                Settings = new AimSettings { Duration = 4 },
+                Settings = settings,
                 Screen = new Rectangle(0, 0, 800, 450),
                 Done = r => { results = r; ended.Set(); },
                 Failed = m => { error = m; ended.Set(); },
             });
             X("search --sync --name \"Crimson Aim Trainer\" windowfocus --sync");
-            // Round 1, after the 3 s countdown: the first target stands dead ahead.
-            Thread.Sleep(4500);
+            // Round 1: once play starts, the first target stands dead ahead.
+            WaitFor(s => s == Shown.Play, "round 1's play");
             X("click 1");
-            Thread.Sleep(3500);
+            WaitFor(s => s == Shown.NoCrosshair, "round 1's end");
             X("key space");
-            // Round 2: turned away from it during the countdown.
-            Thread.Sleep(500);
+            // Round 2: turned away from it, then a shot once play starts.
+            WaitFor(s => s != Shown.NoCrosshair, "round 2");
             X("mousemove_relative 300 0");
-            Thread.Sleep(4000);
+            WaitFor(s => s == Shown.Play, "round 2's play");
             X("click 1");
-            Thread.Sleep(3500);
+            WaitFor(s => s == Shown.NoCrosshair, "the session's end");
             X("key Escape");
             Assert.True(ended.Wait(20000), "the session did not end");
             Assert.Null(error);
