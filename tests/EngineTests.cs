@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Crimson.Aim.Core;
 using Crimson.Aim.Engine;
@@ -90,6 +91,12 @@ namespace Crimson.Aim.Tests
             Assert.Equal((1, 1), (results[0].Shots, results[0].Hits));
             Assert.Equal((1, 0), (results[1].Shots, results[1].Hits));
         }
+
+        // Where a clip lies, inverted: a plain address on the stack would itself keep the collector
+        // from moving the clip.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static long At(Sound s) => ~Marshal.UnsafeAddrOfPinnedArrayElement(s.Hit, 0).ToInt64();
+
         [Fact]
         public void SoundClipsAreWholeWavsThatSaturateRatherThanWrap()
         {
@@ -103,6 +110,12 @@ namespace Crimson.Aim.Tests
             int full = 0;
             for (int i = 44; i < loud.Length; i += 2) if (Math.Abs((int)BitConverter.ToInt16(loud, i)) == 32767) full++;
             Assert.True(full > (loud.Length - 44) / 2 * 0.8, full + " samples at full scale");
+            // An asynchronous PlaySound goes on reading the clip after the call returns, so a
+            // collection must not move it.
+            var sound = new Sound(60);
+            long at = At(sound);
+            GC.Collect();
+            Assert.Equal(at, At(sound));
         }
 
         [Fact]

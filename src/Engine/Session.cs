@@ -90,6 +90,7 @@ namespace Crimson.Aim.Engine
                 if (ctx != IntPtr.Zero) { GL.wglMakeCurrent(IntPtr.Zero, IntPtr.Zero); GL.wglDeleteContext(ctx); }
                 if (hdc != IntPtr.Zero && form != null) W.ReleaseDC(form.Handle, hdc);
                 try { form?.Close(); form?.Dispose(); } catch { }
+                sound?.Dispose();
                 W.timeEndPeriod(1);
             }
             return results;

@@ -11,7 +11,7 @@ namespace Crimson.Aim.Engine
     /// session start/end tones are generated once as tiny PCM wavs and played with the Win32
     /// sound API (fast, fire-and-forget, no audio library to bundle or ship).
     /// </summary>
-    internal sealed class Sound
+    internal sealed class Sound : IDisposable
     {
         /// <summary>
         /// Flag values passed straight to the Win32 PlaySound call; SndMemory means the first
@@ -29,6 +29,12 @@ namespace Crimson.Aim.Engine
         public byte[] End;
 
         private readonly bool on;
+
+        /// <summary>
+        /// Every clip stays pinned while this Sound lives: an asynchronous PlaySound goes on
+        /// reading it after the call returns, so the collector must not move it.
+        /// </summary>
+        private readonly GCHandle[] pins;
 
         public Sound(int volume)
         {
@@ -52,6 +58,15 @@ namespace Crimson.Aim.Engine
             // The end cue switches notes at 0.18 s; the second note restarts its own clock at t -
             // 0.18 so it gets a fresh attack and decay.
             End = Wav(0.4, t => ((t < 0.18) ? Tone(t, 1046, 0.18, 10) : Tone(t - 0.18, 1568, 0.22, 9)) * 0.5, v);
+            pins = Array.ConvertAll(new[] { Hit, Kill, Head, Tick, Go, End }, c => GCHandle.Alloc(c, GCHandleType.Pinned));
+        }
+
+        /// <summary>Stops whatever is still playing, then lets the clips go.</summary>
+        public void Dispose()
+        {
+            W.PlaySound(null, IntPtr.Zero, 0);
+            foreach (GCHandle p in pins)
+                p.Free();
         }
 
         /// <summary>A sine tone that ducks over its length, attacks in three milliseconds and then dies out.</summary>
@@ -96,8 +111,8 @@ namespace Crimson.Aim.Engine
                     // saturates instead of wrapping round when cast to short.
                     bw.Write((short)Math.Max(-32767.0, Math.Min(32767.0, s * 32767)));
                 }
-                // The whole wav must stay in memory for as long as an asynchronous PlaySound may
-                // still be reading it.
+                // The whole wav must stay in memory, and in place, for as long as an asynchronous
+                // PlaySound may still be reading it; the constructor pins each clip.
                 return ms.ToArray();
             }
         }
