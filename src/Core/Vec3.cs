@@ -41,7 +41,5 @@ namespace Crimson.Aim.Core
     {
         Ball,
         Bot,
-        /// <summary>The renderer's name for a ball.</summary>
-        Orb = Ball,
     }
 }

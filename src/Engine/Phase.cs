@@ -8,7 +8,5 @@ namespace Crimson.Aim.Engine
         Paused,
         RoundEnd,
         Finished,
-        /// <summary>The renderer's name for the countdown.</summary>
-        Warmup = Countdown,
     }
 }

@@ -153,7 +153,7 @@ namespace Crimson.Aim.Engine
             if (f.S != null) Bars(f);
             Floaters(f);
             Hud(f);
-            if (f.Phase == Phase.Playing || f.Phase == Phase.Warmup) Crosshair(f);
+            if (f.Phase == Phase.Playing || f.Phase == Phase.Countdown) Crosshair(f);
             Overlays(f);
             GL.Disable(GL.BLEND);
             GL.Enable(GL.DEPTH_TEST);
@@ -272,7 +272,7 @@ namespace Crimson.Aim.Engine
             // 40% toward white.
             float hf = (float)Math.Min(1, t.Flash / 0.12);
             float[] c = new float[] { tc[0] + (1 - tc[0]) * hf * 0.8f, tc[1] + (1 - tc[1]) * hf * 0.8f, tc[2] + (1 - tc[2]) * hf * 0.8f, 1 };
-            if (t.Kind == TargetKind.Orb)
+            if (t.Kind == TargetKind.Ball)
             {
                 C(c);
                 GL.PushMatrix();
@@ -415,9 +415,9 @@ namespace Crimson.Aim.Engine
         {
             if (f.S == null) return;
             float u = U;
-            // During warmup the timer shows the full round length; negative time is shown as 0.
+            // During the countdown the timer shows the full round length; negative time is shown as 0.
             // 125 s reads "2:05".
-            double t = Math.Max(0, f.Phase == Phase.Warmup ? f.Duration : f.TimeLeft);
+            double t = Math.Max(0, f.Phase == Phase.Countdown ? f.Duration : f.TimeLeft);
             string timer = string.Format("{0}:{1:00}", (int)t / 60, (int)t % 60);
             Rect(w / 2f - 120 * u, 18 * u, 240 * u, 74 * u, 0.02f, 0.03f, 0.06f, 0.55f);
             text.DrawShadow(timer, w / 2f, 22 * u, 46 * u, 1f, 1f, 1f, 1f, 0.5f);
@@ -531,8 +531,8 @@ namespace Crimson.Aim.Engine
         void Overlays(Frame f)
         {
             float u = U, cx = w / 2f, cy = h / 2f;
-            // Each overlay returns early, so only one of warmup, pause or results is ever drawn.
-            if (f.Phase == Phase.Warmup && f.S != null)
+            // Each overlay returns early, so only one of countdown, pause or results is ever drawn.
+            if (f.Phase == Phase.Countdown && f.S != null)
             {
                 Rect(0, cy + 10 * u, w, 130 * u, 0.01f, 0.01f, 0.03f, 0.55f);
                 // Rounded up, so a countdown of 2.3 shows "3" and a countdown just above 0 shows
