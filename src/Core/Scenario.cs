@@ -139,9 +139,9 @@ namespace Crimson.Aim.Core
                 }
                 else
                 {
-                    double head = M.HitSphere(ray, t.Head, 0.17);
+                    double head = M.HitSphere(ray, t.Head, Target.HeadRadius);
                     double body = M.HitCapsule(ray, t.Pos.X, t.Pos.Z,
-                                               t.Pos.Y + 0.30, t.Pos.Y + 1.12, 0.30);
+                                               t.Pos.Y + Target.BodyRadius, t.Pos.Y + Target.BodyTop, Target.BodyRadius);
                     if (head >= 0 && head < bestT) (best, bestT, bestHead) = (t, head, true);
                     // The body wins only when it is more than 0.05 closer than the head, so
                     // overlapping head and body hits count as headshots.

@@ -164,7 +164,7 @@ namespace Crimson.Aim.Engine
             // Without a scenario the back wall defaults to z = -20. The floor plane sits at y =
             // -1.6, which Shadows also assumes.
             double wz = s != null ? s.WallZ : -20;
-            double fz = 16, x1 = -26, x2 = 26, y0 = -1.6, y1 = 10;
+            double fz = 16, x1 = -26, x2 = 26, y0 = Scenario.Floor, y1 = 10;
             GL.Begin(GL.QUADS);
             C(floor); GL.Vertex3(x1, y0, wz); GL.Vertex3(x2, y0, wz); GL.Vertex3(x2, y0, fz); GL.Vertex3(x1, y0, fz);
             C(wall); GL.Vertex3(x1, y0, wz); GL.Vertex3(x1, y1, wz); GL.Vertex3(x2, y1, wz); GL.Vertex3(x2, y0, wz);
@@ -249,7 +249,7 @@ namespace Crimson.Aim.Engine
                 double r = (t.Kind == TargetKind.Bot) ? 0.45 : t.R;
                 // Height is measured above the floor at y = -1.6: from a bot's feet, or from the
                 // bottom of an orb.
-                double hgt = (t.Kind == TargetKind.Bot) ? t.Pos.Y - (-1.6) : (t.Pos.Y - t.R) - (-1.6);
+                double hgt = (t.Kind == TargetKind.Bot) ? t.Pos.Y - Scenario.Floor : (t.Pos.Y - t.R) - Scenario.Floor;
                 // Shadows fade with height but keep at least 10% of the 0.45 base alpha. At height
                 // 3 the alpha is 0.45 * 0.5 = 0.225; from height 5.4 up it stays at 0.045.
                 float a = (float)(0.45 * Math.Max(0.1, 1 - hgt / 6.0));
@@ -285,7 +285,7 @@ namespace Crimson.Aim.Engine
             Vec3 p = t.Pos;
             // A bot is built from two spheres joined by a cylinder: hip at 0.3, chest at 1.12,
             // head at 1.62 above Pos. Pos is therefore the bot's feet.
-            double r = 0.3, hip = p.Y + r, chest = p.Y + 1.12;
+            double r = Target.BodyRadius, hip = p.Y + r, chest = p.Y + Target.BodyTop;
             C(c, 0.82f);
             Sphere(p.X, hip, p.Z, r);
             Sphere(p.X, chest, p.Z, r);
@@ -305,11 +305,11 @@ namespace Crimson.Aim.Engine
             GL.CallList(cylList);
             GL.PopMatrix();
             C(c, 1.08f);
-            Sphere(p.X, p.Y + 1.62, p.Z, 0.17);
+            Sphere(p.X, p.Y + Target.HeadY, p.Z, Target.HeadRadius);
             // A dark flattened sphere just in front of the head.
             C(new float[] { 0.05f, 0.06f, 0.09f, 1 });
             GL.PushMatrix();
-            GL.Translated(p.X, p.Y + 1.62 + 0.02, p.Z + 0.05);
+            GL.Translated(p.X, p.Y + Target.HeadY + 0.02, p.Z + 0.05);
             GL.Scaled(0.15, 0.05, 0.14);
             GL.CallList(sphereList);
             GL.PopMatrix();
@@ -357,7 +357,7 @@ namespace Crimson.Aim.Engine
         /// </summary>
         public bool Project(Frame f, Vec3 p, out float sx, out float sy)
         {
-            double yr = f.Yaw * Math.PI / 180, pr = -f.Pitch * Math.PI / 180;
+            double yr = f.Yaw * M.Deg, pr = -f.Pitch * M.Deg;
             double x1 = p.X * Math.Cos(yr) + p.Z * Math.Sin(yr);
             double z1 = -p.X * Math.Sin(yr) + p.Z * Math.Cos(yr);
             double y = p.Y;
@@ -365,7 +365,7 @@ namespace Crimson.Aim.Engine
             double z2 = y * Math.Sin(pr) + z1 * Math.Cos(pr);
             sx = sy = 0;
             if (z2 > -0.05) return false;
-            double th = Math.Tan(vfov * Math.PI / 180 / 2), tw = th * aspect;
+            double th = Math.Tan(vfov * M.Deg / 2), tw = th * aspect;
             sx = (float)((x1 / -z2 / tw * 0.5 + 0.5) * w);
             sy = (float)((0.5 - y2 / -z2 / th * 0.5) * h);
             return true;
