@@ -456,7 +456,7 @@ namespace Crimson.Aim.Engine
             float cx = (float)Math.Round(w / 2.0), cy = (float)Math.Round(h / 2.0);
             // Crosshair sizes are scaled by a whole-pixel factor of at least 1, so lines stay
             // crisp.
-            float u = Math.Max(1f, (float)Math.Round(U * 1.0 * 1.0 + 0.0));
+            float u = Math.Max(1f, (float)Math.Round(U));
             float len = c.Size * u, gap = c.Gap * u, th = c.Thickness * u;
             bool cross = c.Style == "cross" || c.Style == "fortnite";
             // The black outline goes down first, grown by 1 pixel on every side, and the coloured

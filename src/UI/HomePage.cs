@@ -102,8 +102,7 @@ namespace Crimson.Aim.UI
 				// Rounds whose scenario can no longer be created are skipped, so fewer than six
 				// rows may appear.
 				if (sc == null) continue;
-				// The badge shows only when Best returns a result equal to this one under
-				// SessionResult's == operator.
+				// The badge shows only when Best returns this very result.
 				bool pb = h.Best(r.Scenario) == r;
 				// the badge sits next to the score in the right-docked column
 				DockPanel cells = new DockPanel();

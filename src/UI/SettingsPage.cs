@@ -36,8 +36,7 @@ namespace Crimson.Aim.UI
             // sensitivity and game settings left, crosshair right is the visual one
             left.Children.Add(Card(Sensitivity(s, shell)));
             left.Children.Add(Card(Game(s, shell)));
-            var crosshairCard = Crosshair(s, shell);
-            right.Children.Add(Card(crosshairCard));
+            right.Children.Add(Card(Crosshair(s, shell)));
             right.Children.Add(Card(Data(shell)));
             return page;
         }
@@ -185,9 +184,7 @@ namespace Crimson.Aim.UI
                     BorderBrush = active ? Brushes.White : Kit.Ui.B("#33000000"), BorderThickness = new Thickness(active ? 2 : 1),
                     Cursor = Cursors.Hand, Effect = active ? Kit.Ui.Glow(color, 10, 0.8) : null,
                 };
-                // Copied into a local so each handler holds its own colour.
-                var c = color;
-                dot.MouseLeftButtonUp += (o, e) => Kit.Ui.Safe(() => pick(c));
+                dot.MouseLeftButtonUp += (o, e) => Kit.Ui.Safe(() => pick(color));
                 wrap.Children.Add(dot);
             }
             return wrap;

@@ -107,7 +107,7 @@ namespace Crimson.Aim.UI
             foreach (SessionResult r in rounds.OrderByDescending(x => x.Time).Take(12))
                 list.Children.Add(Row(r.Time.ToString("ddd d MMM  HH:mm"), r.Score.ToString("N0"),
                     (r.Accuracy * 100).ToString("0.0") + "%", r.Kills.ToString(), (r.ReactionMs > 0 ? r.ReactionMs : r.AvgKillMs).ToString("0"),
-                    r.Cm360.ToString("0.0") + " cm", false, (object)r == (object)best));
+                    r.Cm360.ToString("0.0") + " cm", false, r == best));
             if (rounds.Count == 0) list.Children.Add(Ui.T("No rounds yet for " + sc.Name + ".", 13, "#7B8499"));
             Border lb = Ui.Card(list);
             lb.Margin = new Thickness(0, 18, 0, 0);

@@ -90,11 +90,9 @@ public static class TrainPage
                 HorizontalAlignment=HorizontalAlignment.Center, Margin=new Thickness(0,3,0,0) });
             var tile = new Button { Content = inner, Style = Ui.Style("Ghost"), Width=112, Height=78,
                 Margin=new Thickness(0,0,10,10), Opacity = locked ? 0.7 : 1 };
-            // The id is copied into a local that the click handler captures.
-            var sid = id;
             // Locked tiles still take clicks, but they open the unlock prompt, whose action goes
             // to the plan page, instead of starting a round.
-            tile.Click += (_,__) => Ui.Safe(() => { if (locked) LicenseUi.Locked("Gridshot "+n+"×"+n, () => shell.Go("plan")); else AimShell.Play(new[]{sid}, false); });
+            tile.Click += (_,__) => Ui.Safe(() => { if (locked) LicenseUi.Locked("Gridshot "+n+"×"+n, () => shell.Go("plan")); else AimShell.Play(new[]{id}, false); });
             row.Children.Add(tile);
         }
         card.Children.Add(row);
@@ -115,10 +113,9 @@ public static class TrainPage
             // leaves every chip unchecked.
             var chip = new RadioButton { Content=w.Name, Style=Ui.Style("Chip"), IsChecked=(s.Weapon==w.Key),
                 Margin=new Thickness(0,0,8,8), GroupName="wpn", ToolTip=w.Note };
-            var wk = w.Key;
             // Each change is saved right away, then the page is rebuilt so the sizes and text that
             // depend on it refresh.
-            chip.Checked += (_,__) => { s.Weapon=wk; State.SaveSettings(); shell.Reload(); };
+            chip.Checked += (_,__) => { s.Weapon=w.Key; State.SaveSettings(); shell.Reload(); };
             wrow.Children.Add(chip);
         }
         card.Children.Add(wrow);
@@ -129,8 +126,7 @@ public static class TrainPage
             // All offered lengths are whole minutes, so integer division gives exact labels. A
             // saved duration outside this list leaves no chip checked.
             var chip = new RadioButton { Content=(d/60)+" min", Style=Ui.Style("Chip"), IsChecked=(s.Duration==d), Margin=new Thickness(0,0,8,0), GroupName="dur" };
-            var sv = d;
-            chip.Checked += (_,__) => { s.Duration=sv; State.SaveSettings(); shell.Reload(); };
+            chip.Checked += (_,__) => { s.Duration=d; State.SaveSettings(); shell.Reload(); };
             drow.Children.Add(chip);
         }
         card.Children.Add(drow);
