@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Crimson.Aim.Core;
 
 namespace Crimson.Aim.Engine

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 using Crimson.Aim.App;
 using Crimson.Aim.Core;
 using Crimson.Kit;
