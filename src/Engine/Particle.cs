@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using Crimson.Aim.Core;
+
 namespace Crimson.Aim.Engine
 {
     // The game's own little types.
@@ -7,14 +10,14 @@ namespace Crimson.Aim.Engine
         /// Position and velocity are in world units; Step applies gravity to V and removes a
         /// particle once Age reaches Life.
         /// </summary>
-        public Crimson.Aim.Core.Vec3 P, V;
+        public Vec3 P, V;
         public double Age, Life;
         public float R, G, B, Size;
     }
 
     internal sealed class Floater
     {
-        public Crimson.Aim.Core.Vec3 P;
+        public Vec3 P;
         public string Text;
         /// <summary>
         /// Seconds since it was created; Step drops it at 0.7 s.
@@ -25,7 +28,7 @@ namespace Crimson.Aim.Engine
 
     internal sealed class Frame
     {
-        public Crimson.Aim.Core.Scenario S;
+        public Scenario S;
         public double Yaw, Pitch;
         public Phase Phase;
         public double Countdown;
@@ -37,14 +40,14 @@ namespace Crimson.Aim.Engine
         /// </summary>
         public double HitMarker;
         public bool HitHead, HitKill;
-        public Crimson.Aim.Core.SessionResult Last;
+        public SessionResult Last;
         public int PrevBest;
         public bool NewBest;
         public bool HasNext;
         public string NextName;
         public double NextIn;
-        public System.Collections.Generic.List<Particle> Particles = new System.Collections.Generic.List<Particle>();
-        public System.Collections.Generic.List<Floater> Floaters = new System.Collections.Generic.List<Floater>();
-        public System.Collections.Generic.List<Crimson.Aim.Core.SessionResult> AllResults = new System.Collections.Generic.List<Crimson.Aim.Core.SessionResult>();
+        public List<Particle> Particles = new List<Particle>();
+        public List<Floater> Floaters = new List<Floater>();
+        public List<SessionResult> AllResults = new List<SessionResult>();
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -455,7 +457,7 @@ namespace Crimson.Aim.Engine
             frame.Fps = 1240;
             frame.Progress = req.Warmup ? "WARM-UP 1/3" : null;
             // Aim at one real target and leave a shot behind it.
-            var aimAt = System.Linq.Enumerable.FirstOrDefault(scenario.Targets, x => x.Alive);
+            var aimAt = scenario.Targets.FirstOrDefault(x => x.Alive);
             if (aimAt != null)
             {
                 // Aims a little to the side of the target so the crosshair does not hide it.
@@ -481,9 +483,9 @@ namespace Crimson.Aim.Engine
             var px = new byte[w * h * 4];
             GL.ReadPixels(0, 0, w, h, GL.RGBA, GL.UNSIGNED_BYTE, px);
             // OpenGL is bottom-up; PNG is top-down.
-            using (var bmp = new System.Drawing.Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+            using (var bmp = new Bitmap(w, h, PixelFormat.Format32bppArgb))
             {
-                var data = bmp.LockBits(new Rectangle(0, 0, w, h), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                var data = bmp.LockBits(new Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
                 var row = new byte[w * 4];
                 for (int y = 0; y < h; y++)
                 {
@@ -495,7 +497,7 @@ namespace Crimson.Aim.Engine
                     Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, w * 4);
                 }
                 bmp.UnlockBits(data);
-                bmp.Save(req.SnapshotFile, System.Drawing.Imaging.ImageFormat.Png);
+                bmp.Save(req.SnapshotFile, ImageFormat.Png);
             }
         }
     }

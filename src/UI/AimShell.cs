@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using Crimson.Aim.App;
 using Crimson.Aim.Core;
 using Crimson.Aim.Engine;
@@ -80,11 +81,11 @@ namespace Crimson.Aim.UI
     {
         public static FrameworkElement Build(Shell shell)
         {
-            var page = new System.Windows.Controls.StackPanel();
+            var page = new StackPanel();
             page.Children.Add(Ui.Header("Plan", State.Premium ? "Premium" : "Free", State.Premium
                 ? "Every scenario is open to you."
                 : "Free holds the scenarios marked FREE. The others below come with Premium."));
-            var list = new System.Windows.Controls.StackPanel();
+            var list = new StackPanel();
             list.Children.Add(Ui.SectionTitle("star", "Premium scenarios", null));
             foreach (var s in Scenarios.All().Where(x => x.Premium))
                 list.Children.Add(Ui.Row(s.Name, s.Category, Ui.Badge(State.Premium ? "OPEN" : "PREMIUM", AimShell.CategoryColor(s.Category)), true));

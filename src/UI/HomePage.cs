@@ -17,13 +17,13 @@ namespace Crimson.Aim.UI
 			DateTime now = DateTime.Now;
 			StackPanel s = new StackPanel();
 			// let the player play a short warm-up with a popular mix, no menu-hopping
-			string[] warm = Crimson.Aim.Core.Scenarios.Warmup(App.State.Premium);
+			string[] warm = Scenarios.Warmup(App.State.Premium);
 			s.Children.Add(Ui.Header("Dashboard", "Train every day", "A few minutes before you play is enough. Your sensitivity is copied 1:1 from your game.", Ui.Btn("START WARM-UP", "Primary", () => { AimShell.Play(warm, true); }, "flame")));
 			// ---- top: skill ring + rank ----
 			Grid top = Ui.Columns(18, 1.25, 1);
 			s.Children.Add(top);
-			double overall = Crimson.Aim.Core.Skill.Overall(h, now);
-			var rank = Crimson.Aim.Core.Skill.Rank(overall);
+			double overall = Skill.Overall(h, now);
+			var rank = Skill.Rank(overall);
 			Grid rankRow = Ui.Columns(22, -170, 1);
 			// A negative overall means there is no rating yet. The ring is then drawn empty and
 			// labelled "-" instead of showing a negative fraction.
@@ -55,7 +55,7 @@ namespace Crimson.Aim.UI
 			// If no category has a rating of 0 or more, FirstOrDefault returns a default pair
 			// whose Key is null. The next line checks for that null instead of testing for an
 			// empty sequence.
-			var best = Crimson.Aim.Core.Skill.Categories(h, now).Where(k => k.Value >= 0).OrderByDescending(k => k.Value).FirstOrDefault();
+			var best = Skill.Categories(h, now).Where(k => k.Value >= 0).OrderByDescending(k => k.Value).FirstOrDefault();
 			stats.Add(Charts.Stat("Best skill", best.Key ?? "-", best.Key == null ? "Play to find out" : best.Value + "/100", best.Key == null ? "#F2F4FA" : AimShell.CategoryColor(best.Key), "star"));
 			Ui.At(top, stats.Panel, 1, 0);
 			// ---- skill bars + recent ----
@@ -64,8 +64,8 @@ namespace Crimson.Aim.UI
 			s.Children.Add(bottom);
 			StackPanel bars = new StackPanel();
 			bars.Children.Add(Ui.SectionTitle("chart", "Skill profile", "Your best rating in each skill (0-100)."));
-			var cat = Crimson.Aim.Core.Skill.Categories(h, now);
-			foreach (string c in Crimson.Aim.Core.Scenarios.Categories)
+			var cat = Skill.Categories(h, now);
+			foreach (string c in Scenarios.Categories)
 			{
 				// The indexer throws if Categories(h, now) has no entry for a category listed in
 				// Scenarios.Categories. Missing ratings must come back as negative values, not
@@ -73,7 +73,7 @@ namespace Crimson.Aim.UI
 				double v = cat[c];
 				// First throws if a category has no scenario. Its name is used in the "play ..."
 				// hint for unrated skills.
-				Crimson.Aim.Core.Scenario src = Crimson.Aim.Core.Scenarios.All().First(sc => sc.Category == c);
+				Scenario src = Scenarios.All().First(sc => sc.Category == c);
 				bars.Children.Add(Charts.Bar(c, v < 0 ? 0 : v / 100.0, v < 0 ? "play " + src.Name : v.ToString("0"), AimShell.CategoryColor(c)));
 			}
 			Ui.At(bottom, Ui.Card(bars, 20), 0, 0);
@@ -91,7 +91,7 @@ namespace Crimson.Aim.UI
 			}
 			foreach (SessionResult r in rec)
 			{
-				Crimson.Aim.Core.Scenario sc = Crimson.Aim.Core.Scenarios.Create(r.Scenario);
+				Scenario sc = Scenarios.Create(r.Scenario);
 				// Rounds whose scenario can no longer be created are skipped, so fewer than six
 				// rows may appear.
 				if (sc == null) continue;

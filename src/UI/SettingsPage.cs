@@ -116,10 +116,10 @@ namespace Crimson.Aim.UI
             var cm360 = new Border
             {
                 Background = Kit.Ui.B("#0C2BF5A0"), BorderBrush = Kit.Ui.B("#332BF5A0"), BorderThickness = new Thickness(1),
-                CornerRadius = new System.Windows.CornerRadius(10), Padding = new Thickness(14, 12, 14, 12), Margin = new Thickness(0, 4, 0, 0),
+                CornerRadius = new CornerRadius(10), Padding = new Thickness(14, 12, 14, 12), Margin = new Thickness(0, 4, 0, 0),
             };
             var box = new StackPanel();
-            box.Children.Add(new TextBlock { Text = s.Cm360.ToString("0.0") + " cm / 360°", FontFamily = Kit.Ui.Display, FontSize = 24, FontWeight = System.Windows.FontWeights.Bold, Foreground = Kit.Ui.B("#2BF5A0") });
+            box.Children.Add(new TextBlock { Text = s.Cm360.ToString("0.0") + " cm / 360°", FontFamily = Kit.Ui.Display, FontSize = 24, FontWeight = FontWeights.Bold, Foreground = Kit.Ui.B("#2BF5A0") });
             // eDPI is DPI times sensitivity, e.g. 800 DPI at 0.5 gives 400.
             box.Children.Add(Kit.Ui.T("Moving your mouse this far turns you all the way around. eDPI " + (s.Dpi * s.Sensitivity).ToString("0.#", CultureInfo.InvariantCulture) + ".", 12, "#8A93AD"));
             cm360.Child = box;
@@ -279,7 +279,7 @@ namespace Crimson.Aim.UI
             var preview = new Grid { Height = 170, Margin = new Thickness(0, 0, 0, 16) };
             preview.Children.Add(new Border
             {
-                CornerRadius = new System.Windows.CornerRadius(10),
+                CornerRadius = new CornerRadius(10),
                 Background = new LinearGradientBrush((Color)ColorConverter.ConvertFromString("#151B2B"),
                     (Color)ColorConverter.ConvertFromString("#090B12"), 90),
                 BorderBrush = Kit.Ui.Res("Line"), BorderThickness = new Thickness(1),
@@ -291,14 +291,14 @@ namespace Crimson.Aim.UI
                 Fill = new RadialGradientBrush(
                     (Color)ColorConverter.ConvertFromString(s.TargetColor),
                     (Color)ColorConverter.ConvertFromString("#601020")),
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center,
                 Margin = new Thickness(120, 0, 0, 40), Opacity = 0.85,
             });
 
             // A 1×1 canvas centred in the preview puts its origin at the middle, which is where
             // DrawCross centres the crosshair; the shapes overflow the canvas since Canvas does
             // not clip by default.
-            cross = new Canvas { Width = 1, Height = 1, HorizontalAlignment = System.Windows.HorizontalAlignment.Center, VerticalAlignment = System.Windows.VerticalAlignment.Center };
+            cross = new Canvas { Width = 1, Height = 1, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
             preview.Children.Add(cross);
             Draw();
             panel.Children.Add(preview);
@@ -322,7 +322,7 @@ namespace Crimson.Aim.UI
             panel.Children.Add(Kit.Ui.Row("Black outline", "Easier to see on bright targets.", Kit.Ui.Switch(c.Outline, v => { c.Outline = v; App.State.SaveSettings(); Draw(); }), true));
 
             var reset = Kit.Ui.Btn("RESET CROSSHAIR", "Ghost", () => { s.Crosshair = new Crosshair(); App.State.SaveSettings(); shell.Reload(); }, "restore");
-            reset.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            reset.HorizontalAlignment = HorizontalAlignment.Left;
             reset.Margin = new Thickness(0, 10, 0, 0);
             panel.Children.Add(reset);
             return panel;
