@@ -55,12 +55,12 @@ namespace Crimson.Aim.Core
         public double SizeMul;
         public string Note;
 
-        public GameWeapon(string k, string n, string ic, double sm, string note)
+        public GameWeapon(string key, string name, string icon, double sizeMul, string note)
         {
-            Key = k;
-            Name = n;
-            Icon = ic;
-            SizeMul = sm;
+            Key = key;
+            Name = name;
+            Icon = icon;
+            SizeMul = sizeMul;
             Note = note;
         }
 

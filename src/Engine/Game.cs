@@ -75,13 +75,13 @@ sealed class GameForm : Form
                     ushort flags = (ushort)Marshal.ReadInt16(rawBuf, HeaderSize);
                     // This is the button-flags word, which is queued as the third tuple field and
                     // is nonzero on clicks even without movement.
-                    ushort data  = (ushort)Marshal.ReadInt16(rawBuf, HeaderSize + 4);
+                    ushort buttons = (ushort)Marshal.ReadInt16(rawBuf, HeaderSize + 4);
                     int lx = Marshal.ReadInt32(rawBuf, HeaderSize + 12);
                     int ly = Marshal.ReadInt32(rawBuf, HeaderSize + 16);
                     // Absolute coordinates are not deltas, so only the movement is dropped. Button
                     // flags in the same packet still get through.
                     if ((flags & W.MOUSE_MOVE_ABSOLUTE) != 0) { lx = 0; ly = 0; }   // tablets: ignore
-                    if (lx != 0 || ly != 0 || data != 0) Input.Enqueue((lx, ly, data));
+                    if (lx != 0 || ly != 0 || buttons != 0) Input.Enqueue((lx, ly, buttons));
                 }
                 // Falling through to base.WndProc lets the default handler do its part for
                 // WM_INPUT.

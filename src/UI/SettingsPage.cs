@@ -235,7 +235,7 @@ namespace Crimson.Aim.UI
                 Rect(-d / 2, -d / 2, d, d, b);
             }
 
-            void Dome(double e, Brush b)
+            void Ring(double e, Brush b)
             {
                 // The ring radius runs to the middle of the arm length, e.g. gap 3 and length 6 at
                 // scale 2 gives r = 6 + 6 = 12, a 24-wide ellipse.
@@ -259,11 +259,11 @@ namespace Crimson.Aim.UI
             if (outline)
             {
                 if (cross && len > 0) Dash(scale, border);
-                if (c.Style == "circle") Dome(scale, border);
+                if (c.Style == "circle") Ring(scale, border);
                 if (c.Dot || c.Style == "dot") Dot(scale, border);
             }
             if (cross && len > 0) Dash(0, fill);
-            if (c.Style == "circle") Dome(0, fill);
+            if (c.Style == "circle") Ring(0, fill);
             if (c.Dot || c.Style == "dot") Dot(0, fill);
         }
 

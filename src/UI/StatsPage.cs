@@ -32,16 +32,16 @@ namespace Crimson.Aim.UI
             // them.
             if (!App.State.CanPlay(selected))
             {
-                StackPanel take = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 30, 0, 30) };
-                FrameworkElement lk = Ui.Icon("lock", 34, "#565F7A");
-                lk.Margin = new Thickness(0, 0, 0, 14);
-                take.Children.Add(lk);
-                take.Children.Add(Ui.T(sc.Name + " is part of Premium", 16, "#FFFFFF", FontWeights.Bold));
+                StackPanel lockedCard = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 30, 0, 30) };
+                FrameworkElement lockIcon = Ui.Icon("lock", 34, "#565F7A");
+                lockIcon.Margin = new Thickness(0, 0, 0, 14);
+                lockedCard.Children.Add(lockIcon);
+                lockedCard.Children.Add(Ui.T(sc.Name + " is part of Premium", 16, "#FFFFFF", FontWeights.Bold));
                 Button unlock = Ui.Btn("UNLOCK", "Primary", () => shell.Go("plan"), "key");
                 unlock.Margin = new Thickness(0, 16, 0, 0);
                 unlock.HorizontalAlignment = HorizontalAlignment.Center;
-                take.Children.Add(unlock);
-                root.Children.Add(Ui.Card(take));
+                lockedCard.Children.Add(unlock);
+                root.Children.Add(Ui.Card(lockedCard));
                 return root;
             }
             // Oldest first, so Take and Skip below pick the earliest and the latest rounds.
