@@ -13,7 +13,7 @@ namespace Crimson.Aim.Core
         /// Size is clamped to 3..10. Live targets are 60% of n, kept within 2..6: n=3 gives 2, n=5
         /// gives 3, n=10 gives 6.
         /// </summary>
-        public GridShot(int size) { n = Math.Max(3, Math.Min(10, size)); active = (int)M.Clamp((int)Math.Round(n * 0.6), 2, 6); }
+        public GridShot(int size) { n = Math.Max(3, Math.Min(10, size)); active = (int)M.Clamp(Math.Round(n * 0.6), 2, 6); }
         public override string Id => n == 5 ? "gridshot" : "grid" + n;
         public override string Name => "Gridshot " + n + "×" + n;
         public override string Category => "Flicking";
