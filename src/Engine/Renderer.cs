@@ -414,7 +414,8 @@ namespace Crimson.Aim.Engine
         {
             if (f.S == null) return;
             float u = U;
-            // During the countdown the timer shows the full round length; negative time is shown as 0.
+            // During the countdown the timer shows the full round length; negative time is shown
+            // as 0.
             // 125 s reads "2:05".
             double t = Math.Max(0, f.Phase == Phase.Countdown ? f.Duration : f.TimeLeft);
             string timer = string.Format("{0}:{1:00}", (int)t / 60, (int)t % 60);
